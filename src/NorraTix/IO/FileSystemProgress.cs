@@ -1,0 +1,5 @@
+namespace NorraTix.IO
+{
+    /// <exclude/>
+    public delegate void FileSystemProgressEventHandler ( object sender, FileSystemProgressEventArgs e );
+}

@@ -1,0 +1,5 @@
+namespace NorraTix.IO
+{
+    /// <exclude/>
+    public delegate void TransferConfirmEventHandler ( object sender, TransferConfirmEventArgs e );
+}
