@@ -3629,7 +3629,7 @@ namespace NorraTix.IO
 
         static void ProcessSearchableFileName(FileSystem sourceFileSystem0, ref string sourceDirectoryPath, TransferOptions options)
         {
-            if (sourceDirectoryPath.IndexOfAny(FileSystemPath.InvalidLocalPathCharacters2) != -1)
+            if (sourceDirectoryPath.IndexOfAny(FileSystemPath.WildcardCharacters) != -1)
             {
                 string path1; string path2;
                 FileSystemPath.SplitPath(sourceDirectoryPath, out path1, out path2);
@@ -4273,7 +4273,7 @@ namespace NorraTix.IO
                 {
                     string message;
                     TransferConfirmEventArgs args;
-                    if (plan.options.SymlinksResolveAction != SymlinksResolveAction.FollowLink)
+                    if (plan.options.SymlinksResolveAction != SymlinksResolveAction.Follow)
                     {
                         // Skip drops links silently. The default action in the confirm event is
                         // FollowLink.

@@ -89,4 +89,32 @@ namespace NorraTix.IO
         /// <summary> File or directory not found. </summary>
         FileOrDirectoryNotFound = 12
     }
+
+    /// <summary>
+    /// The exception thrown when a file operation fails or is cancelled; Status tells which.
+    /// </summary>
+    public class FileOperationException : Exception
+    {
+        private readonly FileOperationExceptionStatus status;
+
+        /// <summary> Initializes a new instance with a message and a status. </summary>
+        public FileOperationException( string message, FileOperationExceptionStatus status )
+            : base( message )
+        {
+            this.status = status;
+        }
+
+        /// <summary> Initializes a new instance with a message, the exception that caused it and a status. </summary>
+        public FileOperationException( string message, Exception innerException, FileOperationExceptionStatus status )
+            : base( message, innerException )
+        {
+            this.status = status;
+        }
+
+        /// <summary> Gets the status of the failed operation. </summary>
+        public FileOperationExceptionStatus Status
+        {
+            get { return this.status; }
+        }
+    }
 }

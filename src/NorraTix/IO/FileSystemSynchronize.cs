@@ -129,4 +129,88 @@ namespace NorraTix.IO
 
     /// <exclude/>
     public delegate void SyncSkippedChangeEventHandler ( object sender, SyncSkippedChangeEventArgs e );
+
+    /// <summary>
+    /// Provides data for the SyncSkippedChange event of the FileSystem.
+    /// </summary>
+    [Serializable]
+    public class SyncSkippedChangeEventArgs : EventArgs
+    {
+        private readonly SyncChangeType changeType;
+        private readonly IFileInfo newFile;
+        private readonly IFileInfo oldFile;
+
+        internal SyncSkippedChangeEventArgs( SyncChangeType changeType, IFileInfo newFile, IFileInfo oldFile )
+        {
+            this.changeType = changeType;
+            this.newFile = newFile;
+            this.oldFile = oldFile;
+        }
+
+        /// <summary>
+        /// Gets the type of change skipped.
+        /// </summary>
+        public SyncChangeType ChangeType
+        {
+            get { return this.changeType; }
+        }
+
+        /// <summary>
+        /// Gets the new file which would have been created.
+        /// </summary>
+        public IFileInfo NewFile
+        {
+            get { return this.newFile; }
+        }
+
+        /// <summary>
+        /// Gets the file version which is kept.
+        /// </summary>
+        public IFileInfo OldFile
+        {
+            get { return this.oldFile; }
+        }
+    }
+
+    /// <summary>
+    /// Options of the Synchronize method.
+    /// </summary>
+    public class SyncOptions
+    {
+        private SearchCondition searchConditions;
+        private bool recursive;
+        private FileComparer comparer;
+        /// <summary>
+        /// Synchronize clears it when setting a file time fails, so the rest of the run sets none.
+        /// </summary>
+        internal bool setDateTime;
+
+        /// <summary> Gets or sets the condition the synchronized items must match; null matches every item. </summary>
+        public SearchCondition SearchConditions
+        {
+            get { return this.searchConditions; }
+            set { this.searchConditions = value; }
+        }
+
+        /// <summary> Gets or sets whether subdirectories are synchronized too. </summary>
+        public bool Recursive
+        {
+            get { return this.recursive; }
+            set { this.recursive = value; }
+        }
+
+        /// <summary> Gets or sets the comparer that tells whether a file present on both sides is to be updated; it returns true for equal files. </summary>
+        public FileComparer Comparer
+        {
+            get { return this.comparer; }
+            set { this.comparer = value; }
+        }
+
+        /// <summary> Gets or sets whether a copied file gets the last write time of its source. </summary>
+        public bool SyncFileDateTime
+        {
+            get { return this.setDateTime; }
+            set { this.setDateTime = value; }
+        }
+    }
 }
