@@ -1026,10 +1026,9 @@ namespace NorraTix.IO
                         {
                             string parent = GetDirectoryName(directoryPath);
                             SetCurrentDirectory(parent);
-                            // Compares the parent with the caller's saved directory. When they are
-                            // equal the current directory is already correct, so the restore below
-                            // is skipped.
-                            oldDirectoryDeleted = parent == oldDiectory;
+                            // Marks that the deleted directory is the caller's saved directory,
+                            // which cannot be changed back into, so the restore below is skipped.
+                            oldDirectoryDeleted = directoryPath == oldDiectory;
                             DeleteDirectory(GetFileName(directoryPath));
                         }
                         else
@@ -1042,7 +1041,7 @@ namespace NorraTix.IO
             }
 
             // Changes back to the caller's level so the caller's next relative operation works. It
-            // is skipped when that level is already current.
+            // is skipped when that level was the deleted directory itself.
             if (!oldDirectoryDeleted && oldDiectory != null)
             {
                 if (ChangeDirectoryBeforeFileOperation || ChangeDirectoryBeforeListing)
