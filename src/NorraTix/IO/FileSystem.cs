@@ -4365,10 +4365,9 @@ namespace NorraTix.IO
                         }
 
                         bool skipped = false;
-                        // With the tree pre-built, children stays null, so a directory is created
-                        // only when CreateEmptyDirectory is set; its files still wait on
-                        // directoryCreated.
-                        if (plan.options.CreateEmptyDirectory || children != null && children.Count > 0)
+                        // With the tree pre-built, children stays null and every planned directory
+                        // is created, because its planned files wait on directoryCreated.
+                        if (plan.options.CreateEmptyDirectory || plan.options.BuildDirectoryTreeBeforeTransfer || children != null && children.Count > 0)
                         {
                             // The item lock stops two workers from creating the same directory;
                             // waiting on the parent happens while the lock is held.
@@ -4410,7 +4409,7 @@ namespace NorraTix.IO
                                                     string parentPath, name;
                                                     FileSystemPath.SplitPath(directoryPath, out parentPath, out name);
                                                     if (parentPath.Length > 0 && parentPath != currentDestinationDirectory)
-                                                        workingDestination.SetCurrentDirectory(parentPath);
+                                                        workingDestination.SetCurrentDirectory(currentDestinationDirectory = parentPath);
                                                     workingDestination.CreateDirectory(item.fileInfo, name);
                                                 }
                                                 else
@@ -4521,6 +4520,9 @@ namespace NorraTix.IO
                                         {
                                             switch (plan.options.FileExistsResolveAction)
                                             {
+                                                case FileExistsResolveAction.SkipAll:
+                                                    skipFile = true;
+                                                    break;
                                                 case FileExistsResolveAction.OverwriteFilesWithDifferentSizes:
                                                     // Same size means the file is assumed current and is
                                                     // skipped. Example: 500 and 500 skip; 500 and 510
@@ -4681,10 +4683,10 @@ namespace NorraTix.IO
                                                             {
                                                                 // In change-directory mode the directory is removed
                                                                 // by its full path after changing to its parent.
-                                                                parentPath = workingSource.GetDirectoryName(parentPath);
-                                                                if (parentPath != currentSourceDirectory)
+                                                                string grandparentPath = workingSource.GetDirectoryName(parentPath);
+                                                                if (grandparentPath != currentSourceDirectory)
                                                                 {
-                                                                    currentSourceDirectory = parentPath;
+                                                                    currentSourceDirectory = grandparentPath;
                                                                     if (currentSourceDirectory.Length > 0)
                                                                         workingSource.SetCurrentDirectory(currentSourceDirectory);
                                                                 }
