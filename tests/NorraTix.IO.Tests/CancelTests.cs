@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace NorraTix.IO.Tests
+{
+    /// <summary>Job 12: Cancel ends a running operation with the OperationCancelled status.</summary>
+    public class CancelTests
+    {
+        /// <summary>A condition that cancels its file system when it is first asked.</summary>
+        class CancellingCondition : SearchCondition
+        {
+            readonly FileSystem fileSystem;
+            public CancellingCondition(FileSystem fileSystem) : base(SearchConditionFileTypes.Any) { this.fileSystem = fileSystem; }
+            public override bool Matches(IFileInfo file) { fileSystem.Cancel(); return true; }
+        }
+
+        static readonly string[] Files = { "s/1", "s/2", "s/3", "s/sub/4" };
+
+        static void AssertCancelled(Action operation)
+            => Assert.Equal(FileOperationExceptionStatus.OperationCancelled, Assert.Throws<FileOperationException>(operation).Status);
+
+        [Fact]
+        public void CancelEndsEachLongOperation()
+        {
+            using TempTree tree = new TempTree(Files);
+            DiskFileSystem fs = new DiskFileSystem();
+            fs.Cancel();
+            Assert.False(fs.IsCancelling());
+
+            AssertCancelled(() => fs.GetDirectorySize(tree["s"], true, new CancellingCondition(fs)));
+
+            fs.Progress += (s, e) => { if (e.State == TransferState.DeletingFile || e.State == TransferState.StartDownloadFile) fs.Cancel(); };
+            AssertCancelled(() => fs.DeleteDirectory(tree["s"], true));
+            Assert.Equal(3, Directory.GetFileSystemEntries(tree["s"]).Length);
+
+            TransferOptions options = new TransferOptions(false, true, true, null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);
+            AssertCancelled(() => FileSystem.TransferFiles(fs, tree["s"], (IFileInfo[])null, new DiskFileSystem(), tree["d"], options));
+            Assert.Equal(0, fs.LastTransferStatistics.FilesTransferred);
+
+            AssertCancelled(() => fs.Synchronize(new DiskFileSystem(), tree["s"], tree.Dir("e"), true, new SyncOptions { Comparer = FileSystem.FileSizeComparer }));
+            Assert.False(fs.IsCancelling());
+        }
+
+        [Fact]
+        public void CancelReachesEndDeleteDirectory()
+        {
+            using TempTree tree = new TempTree(Files);
+            DiskFileSystem fs = new DiskFileSystem();
+            fs.Progress += (s, e) => fs.Cancel();
+
+            IAsyncResult result = fs.BeginDeleteDirectory(tree["s"], true);
+            AssertCancelled(() => fs.EndDeleteDirectory(result));
+        }
+    }
+}
