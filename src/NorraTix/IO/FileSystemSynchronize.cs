@@ -131,44 +131,15 @@ namespace NorraTix.IO
     public delegate void SyncSkippedChangeEventHandler ( object sender, SyncSkippedChangeEventArgs e );
 
     /// <summary>
-    /// Provides data for the SyncSkippedChange event of the FileSystem.
+    /// Provides data for the SyncSkippedChange event of the FileSystem: the change a handler
+    /// vetoed, with the same values as an applied change.
     /// </summary>
     [Serializable]
-    public class SyncSkippedChangeEventArgs : EventArgs
+    public class SyncSkippedChangeEventArgs : SyncAppliedChangeEventArgs
     {
-        private readonly SyncChangeType changeType;
-        private readonly IFileInfo newFile;
-        private readonly IFileInfo oldFile;
-
         internal SyncSkippedChangeEventArgs( SyncChangeType changeType, IFileInfo newFile, IFileInfo oldFile )
+            : base( changeType, newFile, oldFile )
         {
-            this.changeType = changeType;
-            this.newFile = newFile;
-            this.oldFile = oldFile;
-        }
-
-        /// <summary>
-        /// Gets the type of change skipped.
-        /// </summary>
-        public SyncChangeType ChangeType
-        {
-            get { return this.changeType; }
-        }
-
-        /// <summary>
-        /// Gets the new file which would have been created.
-        /// </summary>
-        public IFileInfo NewFile
-        {
-            get { return this.newFile; }
-        }
-
-        /// <summary>
-        /// Gets the file version which is kept.
-        /// </summary>
-        public IFileInfo OldFile
-        {
-            get { return this.oldFile; }
         }
     }
 
