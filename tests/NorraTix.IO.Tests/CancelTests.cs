@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace NorraTix.IO.Tests
@@ -40,6 +42,39 @@ namespace NorraTix.IO.Tests
 
             AssertCancelled(() => fs.Synchronize(new DiskFileSystem(), tree["s"], tree.Dir("e"), true, new SyncOptions { Comparer = FileSystem.FileSizeComparer }));
             Assert.False(fs.IsCancelling());
+        }
+
+        [Fact]
+        public void CancelDuringSynchronizeStopsItsNestedTransferAndDelete()
+        {
+            using TempTree tree = new TempTree("s/sub/1", "s/sub/2", "e/old/1");
+            DiskFileSystem fs = new DiskFileSystem();
+            fs.SyncApplyingChange += (s, e) => { if ((e.NewFile ?? e.CurrentFile).IsDirectory) fs.Cancel(); };
+            SyncOptions options = new SyncOptions { Recursive = true, Comparer = FileSystem.FileSizeComparer };
+
+            AssertCancelled(() => fs.Synchronize(new DiskFileSystem(), tree["s"], tree.Dir("d"), true, options));
+            Assert.False(tree.Exists("d/sub/1"));
+
+            // Here fs is the side whose directory is deleted: s/sub is the master.
+            AssertCancelled(() => fs.Synchronize(new DiskFileSystem(), tree["e"], tree["s/sub"], false, options));
+            Assert.True(tree.Exists("e/old/1"));
+        }
+
+        [Fact]
+        public void ACancelledWorkerStartsNoFurtherFile()
+        {
+            string[] files = Enumerable.Range(0, 13).Select(i => "s/" + i).ToArray();
+            using TempTree tree = new TempTree(files);
+            DiskFileSystem fs = new DiskFileSystem();
+            // Only the first worker's own instance is cancelled; the other works on clones.
+            fs.Progress += (s, e) => { if (s == fs && e.State == TransferState.FileDownloaded) fs.Cancel(); };
+            TransferOptions options = new TransferOptions(false, true, true, null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);
+
+            Task transfer = Task.Run(() => FileSystem.TransferFiles(fs, tree["s"], (IFileInfo[])null, new DiskFileSystem(), tree["d"], options, 2, true));
+
+            Assert.True(transfer.Wait(TimeSpan.FromSeconds(30)), "TransferFiles did not return");
+            foreach (string file in files)
+                Assert.Equal(file, tree.Read("d" + file.Substring(1)));
         }
 
         [Fact]

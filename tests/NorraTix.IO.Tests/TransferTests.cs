@@ -15,10 +15,10 @@ namespace NorraTix.IO.Tests
         static TransferOptions Options(FileExistsResolveAction action = FileExistsResolveAction.OverwriteAll)
             => new TransferOptions(false, true, true, null, action, SymlinksResolveAction.Skip, false);
 
-        static void Transfer(DiskFileSystem from, string source, DiskFileSystem to, string destination, TransferOptions options)
+        static void Transfer(DiskFileSystem from, string source, DiskFileSystem to, string destination, TransferOptions options, IFileInfo[] items = null, int threads = 0)
         {
             // A hang is a failure too.
-            Task transfer = Task.Run(() => FileSystem.TransferFiles(from, source, (IFileInfo[])null, to, destination, options));
+            Task transfer = Task.Run(() => FileSystem.TransferFiles(from, source, items, to, destination, options, threads, true));
             Assert.True(transfer.Wait(TimeSpan.FromSeconds(30)), "TransferFiles did not return");
         }
 
@@ -83,20 +83,24 @@ namespace NorraTix.IO.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void MoveFilesRemovesTheSourceTree(bool changeDirectory)
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void MoveFilesRemovesTheSourceTree(bool changeDirectory, bool buildTree)
         {
-            using TempTree tree = new TempTree("s/a.txt", "s/sub/c.txt");
+            using TempTree tree = new TempTree("s/a.txt", "s/sub/c.txt", "s/sub/deeper/d.txt");
             DiskFileSystem from = new DiskFileSystem { ChangeDirectoryBeforeFileOperation = changeDirectory };
             TransferOptions options = Options();
             options.MoveFiles = true;
+            options.BuildDirectoryTreeBeforeTransfer = buildTree;
 
             Transfer(from, tree["s"], new DiskFileSystem(), tree["d"], options);
 
-            Assert.Equal("s/sub/c.txt", tree.Read("d/sub/c.txt"));
+            Assert.Equal("s/sub/deeper/d.txt", tree.Read("d/sub/deeper/d.txt"));
             Assert.False(tree.Exists("s/a.txt"));
+            // A directory that held only a moved subdirectory goes too; the source root stays.
             Assert.False(tree.Exists("s/sub"));
+            Assert.True(tree.Exists("s"));
         }
 
         [Fact]
@@ -119,6 +123,8 @@ namespace NorraTix.IO.Tests
             or.SearchCondition = new SizeSearchCondition(0, 7);
             Transfer(new DiskFileSystem(), tree["s/*.txt"], new DiskFileSystem(), tree["or"], or);
             Assert.True(tree.Exists("or/b.log"));
+
+            Assert.Equal("options", Assert.Throws<ArgumentNullException>(() => FileSystem.TransferFiles(new DiskFileSystem(), tree["s/*.txt"], (IFileInfo[])null, new DiskFileSystem(), tree["d"], null)).ParamName);
         }
 
         [Theory]
@@ -237,6 +243,58 @@ namespace NorraTix.IO.Tests
             Assert.Equal(FileOperationExceptionStatus.RecursiveLinkDetected, Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(from, tree["s"], new[] { a, a }, new DiskFileSystem(), tree["f"], Options())).Status);
             Assert.Equal(FileOperationExceptionStatus.FileOrDirectoryNotFound, Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(from, tree["s"], new[] { "missing" }, new DiskFileSystem(), tree["f"], Options(), 0, false)).Status);
             Assert.Throws<ArgumentException>(() => FileSystem.TransferFiles(from, tree["s/sub"], new[] { a }, new DiskFileSystem(), tree["f"], Options()));
+        }
+
+        [Fact]
+        public void AnExplicitDirectoryIsCreatedBeforeItsPlannedFiles()
+        {
+            string[] files = Enumerable.Range(0, 16).Select(i => (i < 8 ? "s/dir0/" : "s/dir3/") + i).ToArray();
+            using TempTree tree = new TempTree(files);
+            tree.Write("d/dir0", "in the way");
+            DiskFileSystem from = new DiskFileSystem(), to = new DiskFileSystem();
+            to.TransferConfirm += (s, e) =>
+            {
+                if (e.ConfirmReason != TransferConfirmReason.CannotCreateDirectory)
+                    return;
+                Thread.Sleep(200);
+                File.Delete(tree["d/dir0"]);
+                e.NextAction = TransferConfirmNextActions.Retry;
+            };
+            TransferOptions options = Options();
+            options.BuildDirectoryTreeBeforeTransfer = true;
+
+            Transfer(from, tree["s"], to, tree["d"], options, new[] { from.GetFileInfo(tree["s/dir0"]), from.GetFileInfo(tree["s/dir3"]) }, 4);
+
+            foreach (string file in files)
+                Assert.Equal(file, tree.Read("d" + file.Substring(1)));
+        }
+
+        [Fact]
+        public void APlannedDirectoryThatCannotBeCreatedReleasesItsFiles()
+        {
+            // A file of the directory's name stands in each destination.
+            using TempTree tree = new TempTree(Enumerable.Range(0, 8).Select(i => "s/blocked/" + i).Append("s/sub/x").ToArray());
+            tree.Write("d/blocked", "in the way");
+            tree.Write("e/blocked", "in the way");
+            TransferOptions options = Options();
+            options.BuildDirectoryTreeBeforeTransfer = true;
+
+            // Cancel, the default answer, fails the directory, and the workers waiting on it end.
+            DiskFileSystem from = new DiskFileSystem();
+            ManualResetEvent done = new ManualResetEvent(false);
+            Exception error = null;
+            from.ThreadCompleted += (s, e) => { if (e.Error != null) error = e.Error; };
+            from.ThreadsCompleted += (s, e) => done.Set();
+            FileSystem.TransferFiles(from, tree["s"], (IFileInfo[])null, new DiskFileSystem(), tree["d"], options, 4, false);
+            Assert.True(done.WaitOne(30000), "ThreadsCompleted was not raised");
+            Assert.Equal(FileOperationExceptionStatus.CannotCreateDirectory, Assert.IsType<FileOperationException>(error).Status);
+
+            // Skip leaves the directory out, and the rest of the tree is transferred.
+            DiskFileSystem to = new DiskFileSystem();
+            to.TransferConfirm += (s, e) => e.NextAction = TransferConfirmNextActions.Skip;
+            Transfer(new DiskFileSystem(), tree["s"], to, tree["e"], options);
+            Assert.Equal("s/sub/x", tree.Read("e/sub/x"));
+            Assert.False(tree.Exists("e/blocked/0"));
         }
 
         [Fact]
