@@ -743,13 +743,13 @@ namespace NorraTix.IO
         /// </summary>
         protected void BeginLoop()
         {
-            // Only the outermost loop resets statistics. A nested GetDirectorySize inside a
-            // running transfer keeps the transfer's counters.
+            // Only the outermost loop resets statistics and sets Running. A nested GetDirectorySize
+            // inside a running transfer keeps the transfer's counters, and a pending Cancel stays.
             if (loopCount == 0)
+            {
                 lastTransferStatistics = new FileSystemTransferStatistics();
-            // Set on every entry, which also clears a pending Cancelling state. A cancel requested
-            // before a nested BeginLoop is lost for that call.
-            loopState = LoopState.Running;
+                loopState = LoopState.Running;
+            }
             loopCount++;
         }
         /// <summary>
@@ -3667,11 +3667,9 @@ namespace NorraTix.IO
             destinationFileSystem0.LastTransferStatistics.filesSkipped = 0;
             destinationFileSystem0.LastTransferStatistics.bytesSkipped = 0;
 
-            // This runs before the null check on options and reads options only when the path
-            // holds mask characters.
-            ProcessSearchableFileName(sourceFileSystem0, ref sourceDirectoryPath, options);
             if (options == null)
                 throw new ArgumentNullException("options");
+            ProcessSearchableFileName(sourceFileSystem0, ref sourceDirectoryPath, options);
 
             // Local paths are made absolute with the process's working directory, and a blank path
             // means the disk system's current directory.
@@ -3780,7 +3778,7 @@ namespace NorraTix.IO
                         // created on demand, and duplicates throw.
                         plan.AddItem(sourceFileInfo, null, true);
                         if (sourceFileInfo.IsDirectory && options.BuildDirectoryTreeBeforeTransfer)
-                            BuildFileStructureTree(sourceFileSystem0, destinationFileSystem0, null, sourceFileInfo.FullName, plan);
+                            BuildFileStructureTree(sourceFileSystem0, destinationFileSystem0, plan.items[plan.items.Count - 1], sourceFileInfo.FullName, plan);
 
                     }
                 }
@@ -4062,6 +4060,8 @@ namespace NorraTix.IO
                 addedPaths.Add(item.fileInfo.FullName, true);
                 if (item.fileInfo.IsFile)
                     totalBytes += item.fileInfo.Length;
+                if (item.parent != null)
+                    item.parent.childCount++;
             }
 
             public TransferItem NextItem()
@@ -4120,10 +4120,11 @@ namespace NorraTix.IO
             {
                 try
                 {
-                    // Loops until this worker's systems are stopped, the originals are marked
-                    // Finished, every worker is idle or finished, or the plan is aborted.
+                    // Loops until this worker's systems are stopped or cancelling, the originals
+                    // are marked Finished, every worker is idle or finished, or the plan is aborted.
                     while (workingSource.workerState != WorkerState.Stopped
                         && workingDestination.workerState != WorkerState.Stopped
+                        && !workingSource.IsCancelling() && !workingDestination.IsCancelling()
                         && sourceFileSystem.workerState != WorkerState.Finished
                         && destinationFileSystem.workerState != WorkerState.Finished
                         && plan.runningThreads + plan.finishedThreads < plan.threadCount
@@ -4439,9 +4440,9 @@ namespace NorraTix.IO
                                             if (args.NextAction == TransferConfirmNextActions.Cancel)
                                                 throw new FileOperationException(message, ex, FileOperationExceptionStatus.CannotCreateDirectory);
                                             // Any other answer skips the directory. Its children
-                                            // are not planned, and planned children keep waiting
-                                            // until an ancestor fails.
-                                            skipped = true;
+                                            // are not planned, and planned children give up as for
+                                            // a failed ancestor.
+                                            skipped = item.failed = true;
                                             break;
                                         }
                                     }
@@ -4632,12 +4633,15 @@ namespace NorraTix.IO
                                             }
 
                                             // Counters add the planned length, not the bytes
-                                            // actually copied, and are updated without locks
-                                            // across threads.
-                                            sourceFileSystem.LastTransferStatistics.bytesTransferred += item.fileInfo.Length;
-                                            destinationFileSystem.LastTransferStatistics.bytesTransferred += item.fileInfo.Length;
-                                            sourceFileSystem.LastTransferStatistics.filesTransferred++;
-                                            destinationFileSystem.LastTransferStatistics.filesTransferred++;
+                                            // actually copied, under the plan's lock, as every
+                                            // thread of the job updates them.
+                                            lock (plan)
+                                            {
+                                                sourceFileSystem.LastTransferStatistics.bytesTransferred += item.fileInfo.Length;
+                                                destinationFileSystem.LastTransferStatistics.bytesTransferred += item.fileInfo.Length;
+                                                sourceFileSystem.LastTransferStatistics.filesTransferred++;
+                                                destinationFileSystem.LastTransferStatistics.filesTransferred++;
+                                            }
                                             // The clone's statistics reference is pointed at the
                                             // original's object, so progress on a clone reports
                                             // job-wide figures.
@@ -4670,35 +4674,32 @@ namespace NorraTix.IO
                                                         }
                                                     }
 
-                                                    if (item.parent != null)
+                                                    // Once a moved file's parent has no pending
+                                                    // children, an attempt is made to remove the now
+                                                    // empty source directory, which then counts as
+                                                    // done for its own parent.
+                                                    for (TransferItem parent = item.parent; parent != null && --parent.childCount <= 0; parent = parent.parent)
                                                     {
-                                                        // Once a moved file's parent has no pending
-                                                        // children, an attempt is made to remove the now
-                                                        // empty source directory.
-                                                        item.parent.childCount--;
-                                                        if (item.parent.childCount <= 0)
+                                                        string parentPath = parent.fileInfo.FullName;
+                                                        if (workingSource.ChangeDirectoryBeforeFileOperation || workingSource.ChangeDirectoryBeforeListing)
                                                         {
-                                                            string parentPath = item.parent.fileInfo.FullName;
-                                                            if (workingSource.ChangeDirectoryBeforeFileOperation || workingSource.ChangeDirectoryBeforeListing)
+                                                            // In change-directory mode the directory is removed
+                                                            // by its full path after changing to its parent.
+                                                            string grandparentPath = workingSource.GetDirectoryName(parentPath);
+                                                            if (grandparentPath != currentSourceDirectory)
                                                             {
-                                                                // In change-directory mode the directory is removed
-                                                                // by its full path after changing to its parent.
-                                                                string grandparentPath = workingSource.GetDirectoryName(parentPath);
-                                                                if (grandparentPath != currentSourceDirectory)
-                                                                {
-                                                                    currentSourceDirectory = grandparentPath;
-                                                                    if (currentSourceDirectory.Length > 0)
-                                                                        workingSource.SetCurrentDirectory(currentSourceDirectory);
-                                                                }
+                                                                currentSourceDirectory = grandparentPath;
+                                                                if (currentSourceDirectory.Length > 0)
+                                                                    workingSource.SetCurrentDirectory(currentSourceDirectory);
                                                             }
-                                                            try
-                                                            {
-                                                                // Failure is ignored, because the directory may
-                                                                // still hold filtered or skipped entries.
-                                                                workingSource.DeleteDirectory(parentPath);
-                                                            }
-                                                            catch { }
                                                         }
+                                                        try
+                                                        {
+                                                            // Failure is ignored, because the directory may
+                                                            // still hold filtered or skipped entries.
+                                                            workingSource.DeleteDirectory(parentPath);
+                                                        }
+                                                        catch { }
                                                     }
                                                 }
                                             }
@@ -4709,10 +4710,13 @@ namespace NorraTix.IO
 
                                 // Reached for skips decided by the resolve rules, a sync veto or a
                                 // skip inside CopyTo; the planned length counts as skipped bytes.
-                                sourceFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
-                                destinationFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
-                                sourceFileSystem.LastTransferStatistics.filesSkipped++;
-                                destinationFileSystem.LastTransferStatistics.filesSkipped++;
+                                lock (plan)
+                                {
+                                    sourceFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
+                                    destinationFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
+                                    sourceFileSystem.LastTransferStatistics.filesSkipped++;
+                                    destinationFileSystem.LastTransferStatistics.filesSkipped++;
+                                }
                                 break;
                             }
                             catch (Exception ex)
@@ -4750,10 +4754,13 @@ namespace NorraTix.IO
                                 if (args.NextAction == TransferConfirmNextActions.Cancel)
                                     throw new FileOperationException(message, ex, FileOperationExceptionStatus.TransferFailed);
 
-                                sourceFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
-                                destinationFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
-                                sourceFileSystem.LastTransferStatistics.filesSkipped++;
-                                destinationFileSystem.LastTransferStatistics.filesSkipped++;
+                                lock (plan)
+                                {
+                                    sourceFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
+                                    destinationFileSystem.LastTransferStatistics.bytesSkipped += item.fileInfo.Length;
+                                    sourceFileSystem.LastTransferStatistics.filesSkipped++;
+                                    destinationFileSystem.LastTransferStatistics.filesSkipped++;
+                                }
                                 break;
                             }
                         }
@@ -4770,6 +4777,7 @@ namespace NorraTix.IO
                     if (fileException == null || fileException.Status != FileOperationExceptionStatus.OperationCancelled)
                     {
                         error = ex;
+                        item.failed = true;
                         return false;
                     }
                 }

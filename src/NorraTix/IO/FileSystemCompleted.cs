@@ -68,8 +68,8 @@ namespace NorraTix.IO
 	}
 
 	/// <summary>
-	/// The two file systems one thread of a multi-threaded transfer works with; pause or stop the
-	/// thread through either of them.
+	/// The two file systems one thread of a multi-threaded transfer works with; pause the thread
+	/// through SourceFileSystem, and stop it through either of them.
 	/// </summary>
 	public class SourceDestinationFileSystemsPair
 	{
