@@ -298,6 +298,26 @@ namespace NorraTix.IO.Tests
         }
 
         [Fact]
+        public void WorkersGoOnPastASkippedDirectory()
+        {
+            // a holds files and b directories, more of each than there are workers, and a file of
+            // each one's name stands in the destination.
+            using TempTree tree = new TempTree(Enumerable.Range(0, 8).Select(i => "s/a/" + i).Append("s/sub/x").ToArray());
+            for (int i = 0; i < 8; i++)
+                tree.Dir("s/b/" + i + "/inner");
+            tree.Write("d/a", "in the way");
+            tree.Write("d/b", "in the way");
+            DiskFileSystem from = new DiskFileSystem(), to = new DiskFileSystem();
+            to.TransferConfirm += (s, e) => e.NextAction = TransferConfirmNextActions.Skip;
+            TransferOptions options = Options();
+            options.BuildDirectoryTreeBeforeTransfer = true;
+
+            Transfer(from, tree["s"], to, tree["d"], options, new[] { "a", "b", "sub" }.Select(n => from.GetFileInfo(tree["s/" + n])).ToArray(), 4);
+
+            Assert.Equal("s/sub/x", tree.Read("d/sub/x"));
+        }
+
+        [Fact]
         public void ChangeDirectoryModeTracksTheDestinationDirectory()
         {
             using TempTree tree = new TempTree("s/a/x.txt", "s/a/z.txt", "s/b/y.txt");
