@@ -3969,13 +3969,15 @@ namespace NorraTix.IO
 
         /// <summary>
         /// One planned entry. For directories, directoryCreated gates the children; failed lets
-        /// waiting children give up; childCount tracks children pending when moving.
+        /// waiting children give up and skipped drops them; childCount tracks children pending
+        /// when moving.
         /// </summary>
         class TransferItem
         {
             public IFileInfo fileInfo;
             public bool directoryCreated;
             public bool failed;
+            public bool skipped;
             public readonly TransferItem parent;
             public readonly bool isRoot;
             public int childCount;
@@ -4162,7 +4164,7 @@ namespace NorraTix.IO
                                 }
                                 try
                                 {
-                                    // false means this item's parent failed or an error was
+                                    // false means an ancestor of this item failed or an error was
                                     // stored. The worker then marks itself idle and exits.
                                     if (!TransferEntry(item))
                                     {
@@ -4260,7 +4262,7 @@ namespace NorraTix.IO
 
             /// <summary>
             /// Transfers one planned item. Returns false only when a multi-threaded worker must
-            /// stop: its parent failed or an error was stored. With index -1 errors are rethrown
+            /// stop: an ancestor failed or an error was stored. With index -1 errors are rethrown
             /// instead.
             /// </summary>
             public bool TransferEntry(TransferItem item)
@@ -4377,14 +4379,15 @@ namespace NorraTix.IO
                                 if (item.parent != null)
                                 {
                                     // Busy-waits at 20 ms intervals until another worker creates
-                                    // the parent. It gives up when any ancestor has failed.
+                                    // the parent. It gives up when any ancestor has failed, and is
+                                    // dropped when one was skipped.
                                     while (!item.parent.directoryCreated)
                                     {
                                         TransferItem ancestor = item.parent;
                                         do
                                         {
-                                            if (ancestor.failed)
-                                                return false;
+                                            if (ancestor.failed || ancestor.skipped)
+                                                return ancestor.skipped;
                                             ancestor = ancestor.parent;
                                         }
                                         while (ancestor != null);
@@ -4440,9 +4443,9 @@ namespace NorraTix.IO
                                             if (args.NextAction == TransferConfirmNextActions.Cancel)
                                                 throw new FileOperationException(message, ex, FileOperationExceptionStatus.CannotCreateDirectory);
                                             // Any other answer skips the directory. Its children
-                                            // are not planned, and planned children give up as for
-                                            // a failed ancestor.
-                                            skipped = item.failed = true;
+                                            // are not planned, and planned children are dropped
+                                            // while their workers go on.
+                                            skipped = item.skipped = true;
                                             break;
                                         }
                                     }
@@ -4472,14 +4475,14 @@ namespace NorraTix.IO
                         {
                             // A file waits until its parent directory exists, checking every 20
                             // ms. It stops when an ancestor failed, which returns false and stops
-                            // this worker.
+                            // this worker, and is dropped when an ancestor was skipped.
                             while (!item.parent.directoryCreated)
                             {
                                 TransferItem ancestor = item.parent;
                                 do
                                 {
-                                    if (ancestor.failed)
-                                        return false;
+                                    if (ancestor.failed || ancestor.skipped)
+                                        return ancestor.skipped;
                                     ancestor = ancestor.parent;
                                 }
                                 while (ancestor != null);
