@@ -4154,13 +4154,14 @@ namespace NorraTix.IO
                             }
                             else
                             {
-                                // Leaving idle takes this worker off the idle count. This is done
-                                // without lock(plan).
+                                // Leaving idle takes this worker off the idle count, under
+                                // lock(plan) as EnterIdle adds to it.
                                 if (workingSource.workerState == WorkerState.Pausing)
                                 {
                                     workingSource.workerState = WorkerState.Running;
                                     workingDestination.workerState = WorkerState.Running;
-                                    plan.runningThreads--;
+                                    lock (plan)
+                                        plan.runningThreads--;
                                 }
                                 try
                                 {

@@ -89,9 +89,10 @@ namespace NorraTix.IO
 			// "a\b" becomes "a/b".
 			char replacedChar = (separator == '/') ? '\\' : '/';
 			string result = remotePath.Replace(replacedChar, separator);
-			// One Replace pass collapses pairs only. "a//b" becomes "a/b", but "a///b" becomes
-			// "a//b" and four separators become two.
-			return result.Replace(separator + separator.ToString(), separator.ToString());
+			// Pairs are collapsed until none is left, so "a//b" and "a///b" both become "a/b".
+			while (result.Contains(separator + separator.ToString()))
+				result = result.Replace(separator + separator.ToString(), separator.ToString());
+			return result;
 		}
 
 		/// <summary>

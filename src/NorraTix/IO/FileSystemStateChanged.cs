@@ -16,8 +16,8 @@ namespace NorraTix.IO
 
 		internal RemoteFileSystemStateChangedEventArgs( RemoteFileSystemState state, RemoteFileSystemState oldState )
 		{
-			this.oldState = state;
-			this.state = oldState;
+			this.state = state;
+			this.oldState = oldState;
 		}
 
 		/// <summary>
