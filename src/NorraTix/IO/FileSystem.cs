@@ -930,7 +930,7 @@ namespace NorraTix.IO
         /// Returns true only when every listed entry was removed and, if deleteEmptyDirectory is
         /// set, the directory itself too; the parent uses this to count this directory as deleted.
         /// </summary>
-        bool DeleteDirectoryInternal(string oldDiectory, string directoryPath, bool recursive, bool deleteEmptyDirectory, SearchCondition searchCondition, bool isSyncChange)
+        bool DeleteDirectoryInternal(string oldDirectory, string directoryPath, bool recursive, bool deleteEmptyDirectory, SearchCondition searchCondition, bool isSyncChange)
         {
             // Set when the directory whose listing was in progress was itself the caller's saved
             // directory. Changing back into it would fail after deletion, so the restore below is
@@ -1028,7 +1028,7 @@ namespace NorraTix.IO
                             SetCurrentDirectory(parent);
                             // Marks that the deleted directory is the caller's saved directory,
                             // which cannot be changed back into, so the restore below is skipped.
-                            oldDirectoryDeleted = directoryPath == oldDiectory;
+                            oldDirectoryDeleted = directoryPath == oldDirectory;
                             DeleteDirectory(GetFileName(directoryPath));
                         }
                         else
@@ -1042,10 +1042,10 @@ namespace NorraTix.IO
 
             // Changes back to the caller's level so the caller's next relative operation works. It
             // is skipped when that level was the deleted directory itself.
-            if (!oldDirectoryDeleted && oldDiectory != null)
+            if (!oldDirectoryDeleted && oldDirectory != null)
             {
                 if (ChangeDirectoryBeforeFileOperation || ChangeDirectoryBeforeListing)
-                    SetCurrentDirectory(oldDiectory);
+                    SetCurrentDirectory(oldDirectory);
             }
 
             return allDeleted;
@@ -3626,7 +3626,7 @@ namespace NorraTix.IO
             return TransferFiles(sourceFileSystem, sourceDirectoryPath, sourceFilesToTransfer, null, destinationFileSystem, destinationDirectoryPath, options, threads, waitForThreads);
         }
 
-        static void ProcessSearchableFileName(FileSystem sourceFileSystem0, ref string sourceDirectoryPath, TransferOptions options)
+        static void ProcessSearchableFileName(FileSystem sourceFileSystem, ref string sourceDirectoryPath, TransferOptions options)
         {
             if (sourceDirectoryPath.IndexOfAny(FileSystemPath.WildcardCharacters) != -1)
             {
@@ -3645,75 +3645,75 @@ namespace NorraTix.IO
             }
         }
 
-        static SourceDestinationFileSystemsPair[] TransferFiles(FileSystem sourceFileSystem0, string sourceDirectoryPath, IFileInfo[] sourceFileInfoToTransfer, string[] sourceFilesToTransfer, FileSystem destinationFileSystem0, string destinationDirectoryPath, TransferOptions options, int threads, bool waitForThreads)
+        static SourceDestinationFileSystemsPair[] TransferFiles(FileSystem sourceFileSystem, string sourceDirectoryPath, IFileInfo[] sourceFileInfoToTransfer, string[] sourceFilesToTransfer, FileSystem destinationFileSystem, string destinationDirectoryPath, TransferOptions options, int threads, bool waitForThreads)
         {
-            if (sourceFileSystem0 == null)
+            if (sourceFileSystem == null)
                 throw new ArgumentNullException("sourceFileSystem");
 
-            if (destinationFileSystem0 == null)
+            if (destinationFileSystem == null)
                 throw new ArgumentNullException("destinationFileSystem");
 
-            sourceFileSystem0.ValidatePathCanBeEmpty(sourceDirectoryPath, "sourceDirectoryPath");
-            destinationFileSystem0.ValidatePathCanBeEmpty(destinationDirectoryPath, "destinationDirectoryPath");
+            sourceFileSystem.ValidatePathCanBeEmpty(sourceDirectoryPath, "sourceDirectoryPath");
+            destinationFileSystem.ValidatePathCanBeEmpty(destinationDirectoryPath, "destinationDirectoryPath");
 
             // Only the per-run counters are cleared here; totals are set once the plan is built.
-            sourceFileSystem0.LastTransferStatistics.filesTransferred = 0;
-            sourceFileSystem0.LastTransferStatistics.bytesTransferred = 0;
-            sourceFileSystem0.LastTransferStatistics.filesSkipped = 0;
-            sourceFileSystem0.LastTransferStatistics.bytesSkipped = 0;
+            sourceFileSystem.LastTransferStatistics.filesTransferred = 0;
+            sourceFileSystem.LastTransferStatistics.bytesTransferred = 0;
+            sourceFileSystem.LastTransferStatistics.filesSkipped = 0;
+            sourceFileSystem.LastTransferStatistics.bytesSkipped = 0;
 
-            destinationFileSystem0.LastTransferStatistics.filesTransferred = 0;
-            destinationFileSystem0.LastTransferStatistics.bytesTransferred = 0;
-            destinationFileSystem0.LastTransferStatistics.filesSkipped = 0;
-            destinationFileSystem0.LastTransferStatistics.bytesSkipped = 0;
+            destinationFileSystem.LastTransferStatistics.filesTransferred = 0;
+            destinationFileSystem.LastTransferStatistics.bytesTransferred = 0;
+            destinationFileSystem.LastTransferStatistics.filesSkipped = 0;
+            destinationFileSystem.LastTransferStatistics.bytesSkipped = 0;
 
             if (options == null)
                 throw new ArgumentNullException("options");
-            ProcessSearchableFileName(sourceFileSystem0, ref sourceDirectoryPath, options);
+            ProcessSearchableFileName(sourceFileSystem, ref sourceDirectoryPath, options);
 
             // Local paths are made absolute with the process's working directory, and a blank path
             // means the disk system's current directory.
-            if (sourceFileSystem0 is DiskFileSystem)
-                sourceDirectoryPath = sourceDirectoryPath.Trim().Length == 0 ? sourceFileSystem0.GetCurrentDirectory() : Path.GetFullPath(sourceDirectoryPath);
-            if (destinationFileSystem0 is DiskFileSystem)
-                destinationDirectoryPath = destinationDirectoryPath.Trim().Length == 0 ? destinationFileSystem0.GetCurrentDirectory() : Path.GetFullPath(destinationDirectoryPath);
+            if (sourceFileSystem is DiskFileSystem)
+                sourceDirectoryPath = sourceDirectoryPath.Trim().Length == 0 ? sourceFileSystem.GetCurrentDirectory() : Path.GetFullPath(sourceDirectoryPath);
+            if (destinationFileSystem is DiskFileSystem)
+                destinationDirectoryPath = destinationDirectoryPath.Trim().Length == 0 ? destinationFileSystem.GetCurrentDirectory() : Path.GetFullPath(destinationDirectoryPath);
 
             // Connecting happens before the directory is read, because GetCurrentDirectory on a
             // remote system needs a session. The returned flag records who owns the connection.
-            bool srcAutoConnectAuthenticate = AutoConnectAuthenticate(sourceFileSystem0, options.SrcConnectionParameters, options.SrcAuthenticationParameters);
+            bool srcAutoConnectAuthenticate = AutoConnectAuthenticate(sourceFileSystem, options.SrcConnectionParameters, options.SrcAuthenticationParameters);
             string srcOldDirectoryPath = null;
-            if (sourceFileSystem0.ChangeDirectoryBeforeFileOperation || sourceFileSystem0.ChangeDirectoryBeforeListing)
-                srcOldDirectoryPath = sourceFileSystem0.GetCurrentDirectory();
+            if (sourceFileSystem.ChangeDirectoryBeforeFileOperation || sourceFileSystem.ChangeDirectoryBeforeListing)
+                srcOldDirectoryPath = sourceFileSystem.GetCurrentDirectory();
             // Same resolution as Synchronize: a blank path means the current directory, and a
             // relative path is joined to it.
             if (sourceDirectoryPath.Trim().Length == 0)
             {
                 if (srcOldDirectoryPath == null)
-                    srcOldDirectoryPath = sourceFileSystem0.GetCurrentDirectory();
+                    srcOldDirectoryPath = sourceFileSystem.GetCurrentDirectory();
                 sourceDirectoryPath = srcOldDirectoryPath;
             }
-            else if (!sourceFileSystem0.IsPathRooted(sourceDirectoryPath))
+            else if (!sourceFileSystem.IsPathRooted(sourceDirectoryPath))
             {
                 if (srcOldDirectoryPath == null)
-                    srcOldDirectoryPath = sourceFileSystem0.GetCurrentDirectory();
-                sourceDirectoryPath = sourceFileSystem0.CombinePath(srcOldDirectoryPath, sourceDirectoryPath);
+                    srcOldDirectoryPath = sourceFileSystem.GetCurrentDirectory();
+                sourceDirectoryPath = sourceFileSystem.CombinePath(srcOldDirectoryPath, sourceDirectoryPath);
             }
 
-            bool destAutoConnectAuthenticate = AutoConnectAuthenticate(destinationFileSystem0, options.DestConnectionParameters, options.DestAuthenticationParameters);
+            bool destAutoConnectAuthenticate = AutoConnectAuthenticate(destinationFileSystem, options.DestConnectionParameters, options.DestAuthenticationParameters);
             string destOldDirectoryPath = null;
-            if (destinationFileSystem0.ChangeDirectoryBeforeFileOperation || destinationFileSystem0.ChangeDirectoryBeforeListing)
-                destOldDirectoryPath = destinationFileSystem0.GetCurrentDirectory();
+            if (destinationFileSystem.ChangeDirectoryBeforeFileOperation || destinationFileSystem.ChangeDirectoryBeforeListing)
+                destOldDirectoryPath = destinationFileSystem.GetCurrentDirectory();
             if (destinationDirectoryPath.Trim().Length == 0)
             {
                 if (destOldDirectoryPath == null)
-                    destOldDirectoryPath = destinationFileSystem0.GetCurrentDirectory();
+                    destOldDirectoryPath = destinationFileSystem.GetCurrentDirectory();
                 destinationDirectoryPath = destOldDirectoryPath;
             }
-            else if (!destinationFileSystem0.IsPathRooted(destinationDirectoryPath))
+            else if (!destinationFileSystem.IsPathRooted(destinationDirectoryPath))
             {
                 if (destOldDirectoryPath == null)
-                    destOldDirectoryPath = destinationFileSystem0.GetCurrentDirectory();
-                destinationDirectoryPath = destinationFileSystem0.CombinePath(destOldDirectoryPath, destinationDirectoryPath);
+                    destOldDirectoryPath = destinationFileSystem.GetCurrentDirectory();
+                destinationDirectoryPath = destinationFileSystem.CombinePath(destOldDirectoryPath, destinationDirectoryPath);
             }
 
             TransferPlan plan = new TransferPlan();
@@ -3722,8 +3722,8 @@ namespace NorraTix.IO
             plan.options = options;
             // Loops begin only after connecting, so a failed connect does not leave loopCount
             // raised; that path disconnects nothing.
-            sourceFileSystem0.BeginLoop();
-            destinationFileSystem0.BeginLoop();
+            sourceFileSystem.BeginLoop();
+            destinationFileSystem.BeginLoop();
             // Set once at least one thread has started. From then on cleanup and EndLoop are left
             // to the last worker, not to the finally block here.
             bool success = false;
@@ -3737,9 +3737,9 @@ namespace NorraTix.IO
                     for (int i = 0; i < sourceFilesToTransfer.Length; i++)
                     {
                         string filePath = sourceFilesToTransfer[i];
-                        if (!sourceFileSystem0.IsPathRooted(filePath))
-                            filePath = sourceFileSystem0.CombinePath(sourceDirectoryPath, filePath);
-                        IFileInfo fileInfo = sourceFileSystem0.GetFileInfo(filePath);
+                        if (!sourceFileSystem.IsPathRooted(filePath))
+                            filePath = sourceFileSystem.CombinePath(sourceDirectoryPath, filePath);
+                        IFileInfo fileInfo = sourceFileSystem.GetFileInfo(filePath);
                         if (fileInfo == null)
                             throw new FileOperationException(string.Format("File or directory '{0}' not found", filePath), FileOperationExceptionStatus.FileOrDirectoryNotFound);
                         sourceFileInfoToTransfer[i] = fileInfo;
@@ -3752,21 +3752,21 @@ namespace NorraTix.IO
                     char c;
                     // One trailing slash or backslash is dropped, so the prefix test below adds
                     // exactly one separator. Example: "/a/" becomes "/a", then tested as "/a/".
-                    string sourceDirectoryPath2 = l > 0 && ((c = sourceDirectoryPath[l - 1]) == '/' || c == '\\') ? sourceDirectoryPath.Substring(0, l - 1) : sourceDirectoryPath;
+                    string trimmedSourceDirectoryPath = l > 0 && ((c = sourceDirectoryPath[l - 1]) == '/' || c == '\\') ? sourceDirectoryPath.Substring(0, l - 1) : sourceDirectoryPath;
                     foreach (IFileInfo sourceFileInfo in sourceFileInfoToTransfer)
                     {
-                        if (destinationFileSystem0.IsCancelling() || sourceFileSystem0.IsCancelling())
+                        if (destinationFileSystem.IsCancelling() || sourceFileSystem.IsCancelling())
                             throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
 
-                        if (sourceFileSystem0.IsPathRooted(sourceFileInfo.FullName))
+                        if (sourceFileSystem.IsPathRooted(sourceFileInfo.FullName))
                         {
                             bool found = false;
-                            foreach (char c2 in sourceFileSystem0.DirectorySeparators)
+                            foreach (char separator in sourceFileSystem.DirectorySeparators)
                             {
                                 // A case-insensitive substring test, not an anchored prefix test.
                                 // Every explicit file must contain the source directory plus a
                                 // separator somewhere in its path.
-                                if (sourceFileInfo.FullName.IndexOf(sourceDirectoryPath2 + c2, 0, StringComparison.InvariantCultureIgnoreCase) != -1)
+                                if (sourceFileInfo.FullName.IndexOf(trimmedSourceDirectoryPath + separator, 0, StringComparison.InvariantCultureIgnoreCase) != -1)
                                 {
                                     found = true; break;
                                 }
@@ -3778,16 +3778,16 @@ namespace NorraTix.IO
                         // created on demand, and duplicates throw.
                         plan.AddItem(sourceFileInfo, null, true);
                         if (sourceFileInfo.IsDirectory && options.BuildDirectoryTreeBeforeTransfer)
-                            BuildFileStructureTree(sourceFileSystem0, destinationFileSystem0, plan.items[plan.items.Count - 1], sourceFileInfo.FullName, plan);
+                            BuildFileStructureTree(sourceFileSystem, destinationFileSystem, plan.items[plan.items.Count - 1], sourceFileInfo.FullName, plan);
 
                     }
                 }
                 else
-                    BuildFileStructureTree(sourceFileSystem0, destinationFileSystem0, null, sourceDirectoryPath, plan);
+                    BuildFileStructureTree(sourceFileSystem, destinationFileSystem, null, sourceDirectoryPath, plan);
 
-                FileSystemProgressEventArgs fileEventArgs = new FileSystemProgressEventArgs(null, TransferState.DirectoryStructureBuilt, 0, 0, sourceFileSystem0, sourceDirectoryPath, null, destinationFileSystem0, destinationDirectoryPath, null, null, 0, 0, 0, null);
-                sourceFileSystem0.OnProgress(fileEventArgs);
-                destinationFileSystem0.OnProgress(fileEventArgs);
+                FileSystemProgressEventArgs fileEventArgs = new FileSystemProgressEventArgs(null, TransferState.DirectoryStructureBuilt, 0, 0, sourceFileSystem, sourceDirectoryPath, null, destinationFileSystem, destinationDirectoryPath, null, null, 0, 0, 0, null);
+                sourceFileSystem.OnProgress(fileEventArgs);
+                destinationFileSystem.OnProgress(fileEventArgs);
                 // Returning here, with success still false, sends the finally block through its
                 // cleanup, so directories and connections are restored.
                 if (fileEventArgs.Skip)
@@ -3797,36 +3797,36 @@ namespace NorraTix.IO
                 {
                     // Totals are only known when the whole tree was built up front; otherwise they
                     // are reported as 0.
-                    sourceFileSystem0.LastTransferStatistics.totalSize = plan.totalBytes;
-                    sourceFileSystem0.LastTransferStatistics.totalFiles = plan.totalFiles;
-                    destinationFileSystem0.LastTransferStatistics.totalSize = plan.totalBytes;
-                    destinationFileSystem0.LastTransferStatistics.totalFiles = plan.totalFiles;
+                    sourceFileSystem.LastTransferStatistics.totalSize = plan.totalBytes;
+                    sourceFileSystem.LastTransferStatistics.totalFiles = plan.totalFiles;
+                    destinationFileSystem.LastTransferStatistics.totalSize = plan.totalBytes;
+                    destinationFileSystem.LastTransferStatistics.totalFiles = plan.totalFiles;
                 }
                 else
                 {
-                    sourceFileSystem0.LastTransferStatistics.totalSize = 0; sourceFileSystem0.LastTransferStatistics.totalFiles = 0;
-                    destinationFileSystem0.LastTransferStatistics.totalSize = 0; destinationFileSystem0.LastTransferStatistics.totalFiles = 0;
+                    sourceFileSystem.LastTransferStatistics.totalSize = 0; sourceFileSystem.LastTransferStatistics.totalFiles = 0;
+                    destinationFileSystem.LastTransferStatistics.totalSize = 0; destinationFileSystem.LastTransferStatistics.totalFiles = 0;
                 }
 
                 // The destination root is created before any worker starts, so root-level items
                 // can assume it exists.
-                if (destinationDirectoryPath.Length > 0 && !destinationFileSystem0.DirectoryExists(destinationDirectoryPath))
-                    destinationFileSystem0.CreateDirectory(destinationDirectoryPath);
+                if (destinationDirectoryPath.Length > 0 && !destinationFileSystem.DirectoryExists(destinationDirectoryPath))
+                    destinationFileSystem.CreateDirectory(destinationDirectoryPath);
 
                 if (sourceDirectoryPath.Length > 0)
                 {
-                    char lastC;
+                    char lastChar;
                     // A separator is added to both roots, because item paths are formed by cutting
                     // the root prefix off the source path and appending the rest to the
                     // destination root.
-                    if ((lastC = sourceDirectoryPath[sourceDirectoryPath.Length - 1]) != '/' && lastC != '\\')
-                        sourceDirectoryPath = sourceDirectoryPath + sourceFileSystem0.DirectorySeparators[0];
+                    if ((lastChar = sourceDirectoryPath[sourceDirectoryPath.Length - 1]) != '/' && lastChar != '\\')
+                        sourceDirectoryPath = sourceDirectoryPath + sourceFileSystem.DirectorySeparators[0];
                 }
                 if (destinationDirectoryPath.Length > 0)
                 {
-                    char lastC;
-                    if ((lastC = destinationDirectoryPath[destinationDirectoryPath.Length - 1]) != '/' && lastC != '\\')
-                        destinationDirectoryPath = destinationDirectoryPath + destinationFileSystem0.DirectorySeparators[0];
+                    char lastChar;
+                    if ((lastChar = destinationDirectoryPath[destinationDirectoryPath.Length - 1]) != '/' && lastChar != '\\')
+                        destinationDirectoryPath = destinationDirectoryPath + destinationFileSystem.DirectorySeparators[0];
                 }
 
 
@@ -3846,16 +3846,16 @@ namespace NorraTix.IO
                     TransferWorker worker = new TransferWorker();
                     worker.workerIndex = -1;
                     worker.plan = plan;
-                    worker.workingSource = sourceFileSystem0;
-                    worker.workingDestination = destinationFileSystem0;
-                    worker.sourceFileSystem = sourceFileSystem0;
-                    worker.destinationFileSystem = destinationFileSystem0;
+                    worker.workingSource = sourceFileSystem;
+                    worker.workingDestination = destinationFileSystem;
+                    worker.sourceFileSystem = sourceFileSystem;
+                    worker.destinationFileSystem = destinationFileSystem;
 
                     // Count is re-read on every pass, because directory entries may append their
                     // children while the loop runs.
                     for (int i = 0; i < plan.items.Count; i++)
                     {
-                        if (destinationFileSystem0.IsCancelling() || sourceFileSystem0.IsCancelling())
+                        if (destinationFileSystem.IsCancelling() || sourceFileSystem.IsCancelling())
                             throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
 
                         TransferItem node = plan.items[i];
@@ -3869,7 +3869,7 @@ namespace NorraTix.IO
                 {
                     // Only the source original is set to Running; clones start with the default
                     // value, which is Running.
-                    sourceFileSystem0.workerState = WorkerState.Running;
+                    sourceFileSystem.workerState = WorkerState.Running;
                     SourceDestinationFileSystemsPair[] systems = new SourceDestinationFileSystemsPair[threads];
 
                     for (int i = 0; i < threads; i++)
@@ -3882,8 +3882,8 @@ namespace NorraTix.IO
                         // connections this call opened.
                         if (i == 0)
                         {
-                            worker.workingSource = sourceFileSystem0;
-                            worker.workingDestination = destinationFileSystem0;
+                            worker.workingSource = sourceFileSystem;
+                            worker.workingDestination = destinationFileSystem;
                             worker.disconnectSource = srcAutoConnectAuthenticate;
                             worker.disconnectDestination = destAutoConnectAuthenticate;
                         }
@@ -3892,9 +3892,9 @@ namespace NorraTix.IO
                             // Every other worker gets its own clones, so each thread has its own
                             // connection and current directory; clones are always disconnected at
                             // the end.
-                            FileSystem sourceFileSystemClone = (FileSystem)sourceFileSystem0.Clone();
+                            FileSystem sourceFileSystemClone = (FileSystem)sourceFileSystem.Clone();
                             sourceFileSystemClone.ThreadId = i;
-                            FileSystem destinationFileSystemClone = (FileSystem)destinationFileSystem0.Clone();
+                            FileSystem destinationFileSystemClone = (FileSystem)destinationFileSystem.Clone();
                             destinationFileSystemClone.ThreadId = i;
                             worker.workingSource = sourceFileSystemClone;
                             worker.workingDestination = destinationFileSystemClone;
@@ -3905,8 +3905,8 @@ namespace NorraTix.IO
 
                         // All workers report statistics and completion events to the originals,
                         // whatever instance they transfer with.
-                        worker.sourceFileSystem = sourceFileSystem0;
-                        worker.destinationFileSystem = destinationFileSystem0;
+                        worker.sourceFileSystem = sourceFileSystem;
+                        worker.destinationFileSystem = destinationFileSystem;
 
                         Thread t = new Thread(new ThreadStart(worker.Run));
                         systems[i] = new SourceDestinationFileSystemsPair(worker.workingSource, worker.workingDestination);
@@ -3932,37 +3932,37 @@ namespace NorraTix.IO
                 {
                     if (!srcAutoConnectAuthenticate)
                     {
-                        if (sourceFileSystem0.ChangeDirectoryBeforeFileOperation || sourceFileSystem0.ChangeDirectoryBeforeListing)
+                        if (sourceFileSystem.ChangeDirectoryBeforeFileOperation || sourceFileSystem.ChangeDirectoryBeforeListing)
                         {
-                            try { sourceFileSystem0.SetCurrentDirectory(srcOldDirectoryPath); }
+                            try { sourceFileSystem.SetCurrentDirectory(srcOldDirectoryPath); }
                             catch { }
                         }
                     }
                     if (!destAutoConnectAuthenticate)
                     {
-                        if (destinationFileSystem0.ChangeDirectoryBeforeFileOperation || destinationFileSystem0.ChangeDirectoryBeforeListing)
+                        if (destinationFileSystem.ChangeDirectoryBeforeFileOperation || destinationFileSystem.ChangeDirectoryBeforeListing)
                         {
-                            try { destinationFileSystem0.SetCurrentDirectory(destOldDirectoryPath); }
+                            try { destinationFileSystem.SetCurrentDirectory(destOldDirectoryPath); }
                             catch { }
                         }
                     }
 
-                    IRemoteFileSystem remoteFileSystem1 = sourceFileSystem0 as IRemoteFileSystem;
-                    if (srcAutoConnectAuthenticate && remoteFileSystem1.IsConnected)
-                        remoteFileSystem1.Disconnect();
+                    IRemoteFileSystem remoteSource = sourceFileSystem as IRemoteFileSystem;
+                    if (srcAutoConnectAuthenticate && remoteSource.IsConnected)
+                        remoteSource.Disconnect();
 
-                    IRemoteFileSystem remoteFileSystem2 = destinationFileSystem0 as IRemoteFileSystem;
-                    if (destAutoConnectAuthenticate && remoteFileSystem2.IsConnected)
-                        remoteFileSystem2.Disconnect();
+                    IRemoteFileSystem remoteDestination = destinationFileSystem as IRemoteFileSystem;
+                    if (destAutoConnectAuthenticate && remoteDestination.IsConnected)
+                        remoteDestination.Disconnect();
 
                     int totalConnectTransferTime = Environment.TickCount - plan.startTick;
                     // Elapsed time covers tree building and transfer from plan.startTick; bytes
                     // per second uses bytes times 1000 over milliseconds. Example: 5,000,000 bytes
                     // in 2,000 ms gives 2,500,000.
-                    sourceFileSystem0.LastTransferStatistics.elapsedTime = destinationFileSystem0.LastTransferStatistics.elapsedTime = totalConnectTransferTime;
-                    sourceFileSystem0.LastTransferStatistics.bytesPerSecond = destinationFileSystem0.LastTransferStatistics.bytesPerSecond = totalConnectTransferTime > 0 ? (int)(sourceFileSystem0.LastTransferStatistics.bytesTransferred * 1000L / totalConnectTransferTime) : 0;
-                    sourceFileSystem0.EndLoop();
-                    destinationFileSystem0.EndLoop();
+                    sourceFileSystem.LastTransferStatistics.elapsedTime = destinationFileSystem.LastTransferStatistics.elapsedTime = totalConnectTransferTime;
+                    sourceFileSystem.LastTransferStatistics.bytesPerSecond = destinationFileSystem.LastTransferStatistics.bytesPerSecond = totalConnectTransferTime > 0 ? (int)(sourceFileSystem.LastTransferStatistics.bytesTransferred * 1000L / totalConnectTransferTime) : 0;
+                    sourceFileSystem.EndLoop();
+                    destinationFileSystem.EndLoop();
                 }
             }
         }
