@@ -602,7 +602,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -622,7 +622,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -635,7 +635,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -647,7 +647,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -664,7 +664,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -676,7 +676,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
         /// <param name="path">Directory path.</param>
         /// <param name="recursive">Whether to delete subdirectories.</param>
@@ -689,9 +689,9 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
-        /// <param name="remotePath">Path of remote spath to delete.</param>
+        /// <param name="remotePath">Path of remote path to delete.</param>
         /// <param name="callback">The async callback.</param>
         /// <param name="state">The state object.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
@@ -705,9 +705,9 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
-        /// <param name="remotePath">Path of remote spath to delete.</param>
+        /// <param name="remotePath">Path of remote path to delete.</param>
         /// <param name="state">The state object.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
         public IAsyncResult BeginDeleteDirectory(string remotePath, object state)
@@ -716,9 +716,9 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to DeleteDirectoty.
+        /// Start an asynchronous call to DeleteDirectory.
         /// </summary>
-        /// <param name="remotePath">Path of remote spath to delete.</param>
+        /// <param name="remotePath">Path of remote path to delete.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
         public IAsyncResult BeginDeleteDirectory(string remotePath)
         {
@@ -1210,7 +1210,7 @@ namespace NorraTix.IO
             return TransferDataFromFileToStream(sourceFileInfo, null, null, destinationStream, false);
         }
         #endregion
-        #region DeleteFIle
+        #region DeleteFile
         /// <summary>
         /// Deletes a file under current directory. Deleting read-only/hidden/system files are not supported, you must remove these attributes before requesting the deletion.
         /// </summary>
@@ -1915,7 +1915,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to CreateDirectoty.
+        /// Start an asynchronous call to CreateDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being created.</param>
         /// <param name="callback">The async callback.</param>
@@ -1931,7 +1931,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to CreateDirectoty.
+        /// Start an asynchronous call to CreateDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being created.</param>
         /// <param name="state">The state object.</param>
@@ -1942,7 +1942,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to CreateDirectoty.
+        /// Start an asynchronous call to CreateDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being created.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
@@ -1982,7 +1982,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to SetCurrentDirectoty.
+        /// Start an asynchronous call to SetCurrentDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being mounted.</param>
         /// <param name="callback">The async callback.</param>
@@ -1997,7 +1997,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to SetCurrentDirectoty.
+        /// Start an asynchronous call to SetCurrentDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being mounted.</param>
         /// <param name="state">The state object.</param>
@@ -2008,7 +2008,7 @@ namespace NorraTix.IO
         }
 
         /// <summary>
-        /// Start an asynchronous call to SetCurrentDirectoty.
+        /// Start an asynchronous call to SetCurrentDirectory.
         /// </summary>
         /// <param name="remotePath">Path of the directory being mounted.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
@@ -2661,7 +2661,7 @@ namespace NorraTix.IO
         /// <summary>
         /// Start an asynchronous call to Rename.
         /// </summary>
-        /// <param name="fromPath">Currrent path of the file or directory to move.</param>
+        /// <param name="fromPath">Current path of the file or directory to move.</param>
         /// <param name="toPath">New path.</param>
         /// <param name="callback">The async callback.</param>
         /// <param name="state">The state object.</param>
@@ -2679,7 +2679,7 @@ namespace NorraTix.IO
         /// <summary>
         /// Start an asynchronous call to Rename.
         /// </summary>
-        /// <param name="fromPath">Currrent path of the file or directory to move.</param>
+        /// <param name="fromPath">Current path of the file or directory to move.</param>
         /// <param name="toPath">New path.</param>
         /// <param name="state">The state object.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
@@ -2691,7 +2691,7 @@ namespace NorraTix.IO
         /// <summary>
         /// Start an asynchronous call to Rename.
         /// </summary>
-        /// <param name="fromPath">Currrent path of the file or directory to move.</param>
+        /// <param name="fromPath">Current path of the file or directory to move.</param>
         /// <param name="toPath">New path.</param>
         /// <returns>IAsyncResult object for handling the result.</returns>
         public IAsyncResult BeginRename(string fromPath, string toPath)
@@ -4188,7 +4188,7 @@ namespace NorraTix.IO
                 }
                 catch (Exception ex)
                 {
-                    XTrace.WriteLine((TraceEventCache)null, workingSource, TraceEventType.Verbose, 0, "Error while starting a thread: " + ex.Message, "FileSystem");
+                    XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, "Error while starting a thread: " + ex.Message, "FileSystem");
                     FileOperationException fileException = ex as FileOperationException;
                     // Cancellation is not reported as an error in ThreadCompleted.
                     if (fileException == null || fileException.Status != FileOperationExceptionStatus.OperationCancelled)
@@ -4309,7 +4309,7 @@ namespace NorraTix.IO
                         }
                         catch (Exception ex)
                         {
-                            XTrace.WriteLine((TraceEventCache)null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while following the link '{0}': {1}", linkPath, ex.Message), "FileSystem");
+                            XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while following the link '{0}': {1}", linkPath, ex.Message), "FileSystem");
                             message = string.Format("Link '{0}' not found.", linkPath);
                             args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, null, TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, ex, TransferConfirmReason.LinkNotFound);
                             workingSource.OnTransferConfirm(workingSource, args);
@@ -4425,7 +4425,7 @@ namespace NorraTix.IO
                                         }
                                         catch (Exception ex)
                                         {
-                                            XTrace.WriteLine((TraceEventCache)null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while creating a new directory '{0}': {1}", directoryPath, ex.Message), "FileSystem");
+                                            XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while creating a new directory '{0}': {1}", directoryPath, ex.Message), "FileSystem");
                                             string message = string.Format("Unable to create directory '{0}'.", directoryPath);
                                             TransferConfirmEventArgs args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, workingDestination.CreateFileInfo(directoryPath, FileAttributes.Directory, 0, DefaultFileDateTime), TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, ex, TransferConfirmReason.CannotCreateDirectory);
                                             workingSource.OnTransferConfirm(workingSource, args);
@@ -4725,7 +4725,7 @@ namespace NorraTix.IO
                             }
                             catch (Exception ex)
                             {
-                                XTrace.WriteLine((TraceEventCache)null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while transfer file '{0}': {1}", destinationPath, ex.Message), "FileSystem");
+                                XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while transfer file '{0}': {1}", destinationPath, ex.Message), "FileSystem");
                                 // Library errors such as cancellation or a Cancel answer pass
                                 // through; only other errors ask the user.
                                 if (ex is FileOperationException)
@@ -4772,7 +4772,7 @@ namespace NorraTix.IO
                 }
                 catch (Exception ex)
                 {
-                    XTrace.WriteLine((TraceEventCache)null, this, TraceEventType.Verbose, 0, "Error: " + ex.Message, "FileSystem");
+                    XTrace.WriteLine(null, this, TraceEventType.Verbose, 0, "Error: " + ex.Message, "FileSystem");
                     // Inline runs rethrow to the TransferFiles caller. Threaded runs store the
                     // error and stop the worker, except for cancellation.
                     if (workerIndex == -1)
