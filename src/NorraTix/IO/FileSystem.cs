@@ -482,14 +482,14 @@ namespace NorraTix.IO
                     if (fex != null)
                         throw fex;
                     else
-                        throw new FileOperationException("Asynchronous call exception.", (Exception)r, FileOperationExceptionStatus.AsyncCallError);
+                        throw new FileOperationException(ErrorMessages.AsyncCallExceptionMessage, (Exception)r, FileOperationExceptionStatus.AsyncCallError);
                 }
                 // Callers cast this to the method's return type; for void methods the value is
                 // ignored.
                 return r;
             }
             else
-                throw new ArgumentException(String.Format(System.Globalization.CultureInfo.InvariantCulture, @"The IAsyncResult object supplied to End{0} was not returned from the corresponding Begin{0} method on this class.", methodInfo.Name), "asyncResult");
+                throw new ArgumentException(String.Format(System.Globalization.CultureInfo.InvariantCulture, ErrorMessages.InvalidAsyncResultMessage, methodInfo.Name), "asyncResult");
         }
         #endregion
         #region BeginGetDirectorySize/EndGetDirectorySize
@@ -823,7 +823,7 @@ namespace NorraTix.IO
             // Called at each step of the recursive walks; a pending Cancel takes effect between
             // items, not in the middle of a single file operation.
             if (IsCancelling())
-                throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
         }
 
         #region DeleteDirectory
@@ -2993,7 +2993,7 @@ namespace NorraTix.IO
             foreach (IFileInfo sourceInfo in infoList)
             {
                 if (destination.IsCancelling() || source.IsCancelling())
-                    throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                    throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
 
 
                 // Dictionary.Add throws on a duplicate Name. Names are unique within one listed
@@ -3059,7 +3059,7 @@ namespace NorraTix.IO
                 {
                     FileComparer comparer = syncOptions.Comparer;
                     if (comparer == null)
-                        throw new FileOperationException("Comparer in SyncOptions is null reference.",
+                        throw new FileOperationException(ErrorMessages.SyncComparerNullMessage,
                             FileOperationExceptionStatus.InvalidOperation);
 
                     // The larger of the two lengths is the progress total for a compare. Example:
@@ -3151,7 +3151,7 @@ namespace NorraTix.IO
             foreach (IFileInfo destInfo in srcFileList.Values)
             {
                 if (destination.IsCancelling() || source.IsCancelling())
-                    throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                    throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
 
                 if (!destFileList.ContainsKey(destInfo.Name))
                 {
@@ -3551,7 +3551,7 @@ namespace NorraTix.IO
             foreach (IFileInfo sourceFileInfo in sourceFileInfoCollection)
             {
                 if (destinationFileSystem.IsCancelling() || sourceFileSystem.IsCancelling())
-                    throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                    throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
 
                 if (sourceFileInfo.IsDirectory)
                 {
@@ -3741,7 +3741,7 @@ namespace NorraTix.IO
                             filePath = sourceFileSystem.CombinePath(sourceDirectoryPath, filePath);
                         IFileInfo fileInfo = sourceFileSystem.GetFileInfo(filePath);
                         if (fileInfo == null)
-                            throw new FileOperationException(string.Format("File or directory '{0}' not found", filePath), FileOperationExceptionStatus.FileOrDirectoryNotFound);
+                            throw new FileOperationException(string.Format(ErrorMessages.FileOrDirectoryNotFoundMessage, filePath), FileOperationExceptionStatus.FileOrDirectoryNotFound);
                         sourceFileInfoToTransfer[i] = fileInfo;
                     }
                 }
@@ -3756,7 +3756,7 @@ namespace NorraTix.IO
                     foreach (IFileInfo sourceFileInfo in sourceFileInfoToTransfer)
                     {
                         if (destinationFileSystem.IsCancelling() || sourceFileSystem.IsCancelling())
-                            throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                            throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
 
                         if (sourceFileSystem.IsPathRooted(sourceFileInfo.FullName))
                         {
@@ -3856,7 +3856,7 @@ namespace NorraTix.IO
                     for (int i = 0; i < plan.items.Count; i++)
                     {
                         if (destinationFileSystem.IsCancelling() || sourceFileSystem.IsCancelling())
-                            throw new FileOperationException("The operation was cancelled.", FileOperationExceptionStatus.OperationCancelled);
+                            throw new FileOperationException(ErrorMessages.OperationCancelledMessage, FileOperationExceptionStatus.OperationCancelled);
 
                         TransferItem node = plan.items[i];
                         worker.TransferEntry(node);
@@ -4035,7 +4035,7 @@ namespace NorraTix.IO
                 // otherwise make the tree endless.
                 if (addedPaths.ContainsKey(fileInfo.FullName))
                 {
-                    string message = string.Format("Recursive link or duplicate item '{0}' detected. This might be caused my an incorrect setting in the TransferOptions object, please make sure there is no duplicate item in the list of files to transfer and the buildTree parameter does cause any confliction.", fileInfo.FullName);
+                    string message = string.Format(ErrorMessages.RecursiveLinkDetectedMessage, fileInfo.FullName);
                     throw new FileOperationException(message, FileOperationExceptionStatus.RecursiveLinkDetected);
                 }
                 items.Add(new TransferItem(fileInfo, parent, isRoot));
@@ -4283,7 +4283,7 @@ namespace NorraTix.IO
                         if (plan.options.SymlinksResolveAction == SymlinksResolveAction.Skip)
                             return true;
 
-                        message = string.Format("Link '{0}' found.", item.fileInfo.FullName);
+                        message = string.Format(ErrorMessages.LinkFoundMessage, item.fileInfo.FullName);
                         args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, null, TransferConfirmNextActions.FollowLink, TransferConfirmNextActions.FollowLink | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, null, TransferConfirmReason.SymlinkDetected);
                         workingSource.OnTransferConfirm(workingSource, args);
                         workingDestination.OnTransferConfirm(workingDestination, args);
@@ -4310,7 +4310,7 @@ namespace NorraTix.IO
                         catch (Exception ex)
                         {
                             XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while following the link '{0}': {1}", linkPath, ex.Message), "FileSystem");
-                            message = string.Format("Link '{0}' not found.", linkPath);
+                            message = string.Format(ErrorMessages.LinkNotFoundMessage, linkPath);
                             args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, null, TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, ex, TransferConfirmReason.LinkNotFound);
                             workingSource.OnTransferConfirm(workingSource, args);
                             workingDestination.OnTransferConfirm(workingDestination, args);
@@ -4426,7 +4426,7 @@ namespace NorraTix.IO
                                         catch (Exception ex)
                                         {
                                             XTrace.WriteLine(null, workingSource, TraceEventType.Verbose, 0, string.Format("Error while creating a new directory '{0}': {1}", directoryPath, ex.Message), "FileSystem");
-                                            string message = string.Format("Unable to create directory '{0}'.", directoryPath);
+                                            string message = string.Format(ErrorMessages.CreateDirectoryFailedMessage, directoryPath);
                                             TransferConfirmEventArgs args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, workingDestination.CreateFileInfo(directoryPath, FileAttributes.Directory, 0, DefaultFileDateTime), TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, ex, TransferConfirmReason.CannotCreateDirectory);
                                             workingSource.OnTransferConfirm(workingSource, args);
                                             workingDestination.OnTransferConfirm(workingDestination, args);
@@ -4541,13 +4541,13 @@ namespace NorraTix.IO
                                                     break;
                                                 case FileExistsResolveAction.CustomCompare:
                                                     if (plan.options.Comparer == null)
-                                                        throw new ArgumentException("CustomCompare mode selected but the custom Comparer is null reference.");
+                                                        throw new ArgumentException(ErrorMessages.CustomCompareNullComparerMessage);
                                                     // The comparer returns true to mean equal, so the
                                                     // file is skipped.
                                                     skipFile = plan.options.Comparer.Compare(item.fileInfo, existingFile);
                                                     break;
                                                 case FileExistsResolveAction.Confirm:
-                                                    string message = string.Format("File '{0}' already exists.", destinationPath);
+                                                    string message = string.Format(ErrorMessages.FileAlreadyExistsMessage, destinationPath);
                                                     TransferConfirmEventArgs args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, existingFile, TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Overwrite | TransferConfirmNextActions.CheckAndOverwriteFilesWithDifferentSizes | TransferConfirmNextActions.CheckAndOverwriteOlderFiles | TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, null, TransferConfirmReason.FileAlreadyExists);
                                                     workingSource.OnTransferConfirm(workingSource, args);
                                                     workingDestination.OnTransferConfirm(workingDestination, args);
@@ -4731,7 +4731,7 @@ namespace NorraTix.IO
                                 if (ex is FileOperationException)
                                     throw;
 
-                                string message = string.Format("Unable to transfer file '{0}'.", destinationPath);
+                                string message = string.Format(ErrorMessages.TransferFileFailedMessage, destinationPath);
                                 TransferConfirmEventArgs args = new TransferConfirmEventArgs(message, workingSource, item.fileInfo, workingDestination, existingFile ?? workingDestination.CreateFileInfo(destinationPath, FileAttributes.Normal, item.fileInfo.Length, DefaultFileDateTime), TransferConfirmNextActions.Cancel, TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, ex, TransferConfirmReason.FileTransferFailed);
                                 workingSource.OnTransferConfirm(workingSource, args);
                                 workingDestination.OnTransferConfirm(workingDestination, args);

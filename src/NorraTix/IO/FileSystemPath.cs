@@ -187,16 +187,15 @@ namespace NorraTix.IO
 		public static void ValidateLocalPath(string path, string paramName)
 		{
 			// Checks run in this order: null, illegal characters, then blank. A whitespace-only
-			// path is rejected as empty. The message texts equal ErrorMessages.PathNullMessage,
-			// IllegalPathCharsMessage and PathEmptyMessage.
+			// path is rejected as empty.
 			if (path == null)
-				throw new ArgumentNullException(paramName, "Path cannot be null.");
+				throw new ArgumentNullException(paramName, ErrorMessages.PathNullMessage);
 
 			if (path.IndexOfAny(InvalidLocalPathChars) >= 0)
-				throw new ArgumentException("Illegal characters in path.", paramName);
+				throw new ArgumentException(ErrorMessages.IllegalPathCharsMessage, paramName);
 
 			if (path.Trim().Length == 0)
-				throw new ArgumentException("Path cannot be empty.", paramName);
+				throw new ArgumentException(ErrorMessages.PathEmptyMessage, paramName);
 		}
 
 		/// <summary>
@@ -208,10 +207,10 @@ namespace NorraTix.IO
 		{
 			// Same checks as ValidateLocalPath, but an empty or whitespace-only path passes.
 			if (path == null)
-				throw new ArgumentNullException(paramName, "Path cannot be null.");
+				throw new ArgumentNullException(paramName, ErrorMessages.PathNullMessage);
 
 			if (path.IndexOfAny(InvalidLocalPathChars) >= 0)
-				throw new ArgumentException("Illegal characters in path.", paramName);
+				throw new ArgumentException(ErrorMessages.IllegalPathCharsMessage, paramName);
 		}
 
 		/// <summary>
@@ -223,13 +222,13 @@ namespace NorraTix.IO
 		{
 			// Same checks as ValidateLocalPath, made against the fixed remote character set.
 			if (path == null)
-				throw new ArgumentNullException(paramName, "Path cannot be null.");
+				throw new ArgumentNullException(paramName, ErrorMessages.PathNullMessage);
 
 			if (path.IndexOfAny(InvalidRemotePathChars) >= 0)
-				throw new ArgumentException("Illegal characters in path.", paramName);
+				throw new ArgumentException(ErrorMessages.IllegalPathCharsMessage, paramName);
 
 			if (path.Trim().Length == 0)
-				throw new ArgumentException("Path cannot be empty.", paramName);
+				throw new ArgumentException(ErrorMessages.PathEmptyMessage, paramName);
 		}
 
 		/// <summary>
@@ -241,10 +240,10 @@ namespace NorraTix.IO
 		{
 			// Same as ValidateRemotePath, but an empty or whitespace-only path passes.
 			if (path == null)
-				throw new ArgumentNullException(paramName, "Path cannot be null.");
+				throw new ArgumentNullException(paramName, ErrorMessages.PathNullMessage);
 
 			if (path.IndexOfAny(InvalidRemotePathChars) >= 0)
-				throw new ArgumentException("Illegal characters in path.", paramName);
+				throw new ArgumentException(ErrorMessages.IllegalPathCharsMessage, paramName);
 		}
 
 		#endregion Validation
