@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 11 and 15: the Begin/End calls and their Completed events, and the self-check of their handles.</summary>
+    /// <summary>The Begin/End calls and their Completed events, and the self-check of their handles.</summary>
     public class AsyncTests
     {
         /// <summary>Runs what it is given at once, counting the calls.</summary>

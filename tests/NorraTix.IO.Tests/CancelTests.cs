@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Job 12: Cancel ends a running operation with the OperationCancelled status.</summary>
+    /// <summary>Cancel ends a running operation with the OperationCancelled status.</summary>
     public class CancelTests
     {
         /// <summary>A condition that cancels its file system when it is first asked.</summary>

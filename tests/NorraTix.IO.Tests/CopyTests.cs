@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 4 and 5: copying one file between file systems, and stream transfers.</summary>
+    /// <summary>Copying one file between file systems, and stream transfers.</summary>
     public class CopyTests
     {
         [Fact]

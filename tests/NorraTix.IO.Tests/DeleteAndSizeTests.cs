@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 6 and 7: deleting a directory and sizing it, also in change-directory mode.</summary>
+    /// <summary>Deleting a directory and sizing it, also in change-directory mode.</summary>
     public class DeleteAndSizeTests
     {
         static readonly string[] Files = { "a.txt", "b.tmp", "sub/c.tmp", "sub/deeper/d.txt" };

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 1 and 2: disk queries and changes, and listing.</summary>
+    /// <summary>Disk queries and changes, and listing.</summary>
     public class DiskFileSystemTests
     {
         [Fact]

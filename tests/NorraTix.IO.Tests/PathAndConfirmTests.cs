@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 13 and 14: the path helpers, and the rules of a transfer confirmation.</summary>
+    /// <summary>The path helpers, and the rules of a transfer confirmation.</summary>
     public class PathAndConfirmTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Job 3: search conditions.</summary>
+    /// <summary>Search conditions.</summary>
     public class SearchConditionTests
     {
         static string[] List(DiskFileSystem fs, string path, SearchCondition condition)

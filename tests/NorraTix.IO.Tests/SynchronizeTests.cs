@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Jobs 9 and 10: synchronizing two directories, and the file comparers it uses.</summary>
+    /// <summary>Synchronizing two directories, and the file comparers it uses.</summary>
     public class SynchronizeTests
     {
         static SyncOptions Options(FileComparer comparer) => new SyncOptions { Recursive = true, Comparer = comparer };

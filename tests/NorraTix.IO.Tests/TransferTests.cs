@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NorraTix.IO.Tests
 {
-    /// <summary>Job 8: transferring a tree, with its options and threads.</summary>
+    /// <summary>Transferring a tree, with its options and threads.</summary>
     public class TransferTests
     {
         static readonly string[] Files = { "s/a.txt", "s/b.log", "s/sub/c.txt", "s/sub/deeper/d.txt" };
